@@ -35,12 +35,12 @@ namespace ICM
         }
 
         /// <summary>
-        /// Keeps only the text after the last backslash, so a path with no backslash comes back
-        /// unchanged.
+        /// Keeps only the text after the last directory separator, so a path with no separator
+        /// comes back unchanged.
         /// </summary>
         private string getfilename(string fullfilename)
         {
-            string[] parts = fullfilename.Split('\\');
+            string[] parts = fullfilename.Split(Path.DirectorySeparatorChar);
 
             return parts[parts.Length - 1];
         }
@@ -144,13 +144,16 @@ namespace ICM
                             // the default of 15.
                             long diff = (long.Parse(current[3]) - long.Parse(previous[3])) / 10000000L; // convert to seconds
 
+                            // A short outage hides both its DOWN line (below) and this UP line.
                             if (diff < graceperiod)
-                            {
-                                // Skips this UP line and the next one as well, so a short outage
-                                // hides both its DOWN and UP lines.
-                                x++;
-                                continue; // skip this line and the one after it
-                            }
+                                continue; // skip this line
+                        }
+                        else if (x + 1 < lines.Length)
+                        {
+                            // At a DOWN line the UP line after it tells whether the outage is short.
+                            string[] next = lines[x + 1].Split(',');
+                            if (next.Length > 3 && next[2].ToLower() == "up" && (long.Parse(next[3]) - long.Parse(current[3])) / 10000000L < graceperiod)
+                                continue;
                         }
                         filecontents.AppendText(current[1] + "\t\tConnection " + current[2] + "\n");
 
@@ -242,7 +245,7 @@ namespace ICM
 
         private void openLogInNotepadToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            Process.Start("notepad.exe", Program.get_value("logfiledir") + "\\" + listBox1.Text);
+            Process.Start("notepad.exe", "\"" + Program.get_value("logfiledir") + "\\" + listBox1.Text + "\"");
         }
 
         private void optionsToolStripMenuItem_Click(object sender, EventArgs e)
