@@ -30,7 +30,11 @@ namespace ICM
             theTimer.BeginInit();
             theTimer.Elapsed += new ElapsedEventHandler(theTimer_Elapsed);
             theTimer.AutoReset = true;
-            
+            // Elapsed runs on this (the UI) thread through a control made here, since poll
+            // updates the tray icon.
+            Control uithread = new Control();
+            uithread.CreateControl();
+            theTimer.SynchronizingObject = uithread;
             theTimer.EndInit();
 
 
@@ -158,7 +162,7 @@ namespace ICM
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread under System.Timers.Timer, not on the UI thread.
+        /// Runs on the UI thread through theTimer's SynchronizingObject, set in Main.
         /// </summary>
         private static void theTimer_Elapsed(object theSender, ElapsedEventArgs e)
         {
@@ -212,11 +216,11 @@ namespace ICM
 
             // One log file per month, for example "March 2014.log", which the viewer lists and
             // parses.
-            string fname = get_value("logfiledir") + "\\" + months[DateTime.Now.Month] + " " + DateTime.Now.Year +".log";
+            // The clock is read once, so the file name and every field come from one moment.
+            DateTime now = DateTime.Now;
+            string fname = get_value("logfiledir") + "\\" + months[now.Month] + " " + now.Year +".log";
 
-            // DateTime.Now is read separately for each field, so values near midnight can come
-            // from different moments.
-            string thelogline = DateTime.Now.Day + " " + months[DateTime.Now.Month] + " " + DateTime.Now.Year + "," + DateTime.Now.ToLongTimeString() + "," + up_or_down.ToUpper() + "," + DateTime.Now.ToFileTime();
+            string thelogline = now.Day + " " + months[now.Month] + " " + now.Year + "," + now.ToLongTimeString() + "," + up_or_down.ToUpper() + "," + now.ToFileTime();
 
             StreamWriter w = new StreamWriter(fname, true);
             w.WriteLine(thelogline);
