@@ -170,10 +170,10 @@ namespace ICM.Tests
         public void LogViewerSummarisesLogsAndShowsOtherFilesAsTheyAre()
         {
             File.WriteAllText(Path.Combine(logdir, "May 2014.log"),
-                Line(1, 10, 0, 0, "DOWN") + Line(1, 10, 0, 5, "UP") + Line(1, 11, 0, 0, "DOWN") + Line(1, 12, 1, 1, "UP") +
+                Line(1, 8, 0, 0, "UP") + Line(1, 10, 0, 0, "DOWN") + Line(1, 10, 0, 5, "UP") + Line(1, 11, 0, 0, "DOWN") + Line(1, 12, 1, 1, "UP") +
                 Line(2, 9, 0, 0, "DOWN"));
             string rule = "\n------------------------------------------------------------------\n";
-            Assert.Equal("1 May 2014" + rule +
+            Assert.Equal("1 May 2014" + rule + "08:00:00\t\tConnection UP\n" +
                 "11:00:00\t\tConnection DOWN\n12:01:01\t\tConnection UP\n\tTime Down: 1 hours, 1 minutes, 1 seconds\n\n\n\n" +
                 "2 May 2014" + rule + "09:00:00\t\tConnection DOWN", ViewerText());
 
