@@ -184,6 +184,7 @@ namespace ICM
             RegistryKey test = Registry.LocalMachine;
             test = test.OpenSubKey("SOFTWARE\\ICM", true);
             test.SetValue(key, value, RegistryValueKind.String);
+            test.Close();
         }
 
         /// <summary>
@@ -195,9 +196,8 @@ namespace ICM
             try
             {
                 RegistryKey rlm = Registry.LocalMachine;
-                RegistryKey skm = rlm.OpenSubKey("SOFTWARE\\ICM");
-
-                return skm.GetValue(key).ToString();
+                using (RegistryKey skm = rlm.OpenSubKey("SOFTWARE\\ICM"))
+                    return skm.GetValue(key).ToString();
             }
             catch (Exception)
             {
@@ -237,11 +237,13 @@ namespace ICM
 
             try
             {
-                System.Net.Sockets.Socket theSocket = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
-                // A successful TCP connect counts as up; any exception, including a bad port
-                // value, counts as down.
-                theSocket.Connect(server, Int32.Parse(get_value("port")));
-                theSocket.Close();
+                using (System.Net.Sockets.Socket theSocket = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp))
+                {
+                    // A successful TCP connect counts as up; any exception, including a bad port
+                    // value, counts as down.
+                    theSocket.Connect(server, Int32.Parse(get_value("port")));
+                    theSocket.Close();
+                }
 
                 // A log line and notice appear only when the state changes; a stored "last" that
                 // is neither up nor down never changes.
@@ -271,7 +273,10 @@ namespace ICM
             trayicon.Text = "Internet Connection Monitor\nCurrent Status: " + get_value("last").ToUpper();
             // Icon names are built from the stored state, so only "up" and "down" match
             // internet_up.ico and internet_down.ico.
+            Icon previousicon = trayicon.Icon;
             trayicon.Icon = new Icon(get_value("installdir") + "\\internet_" + get_value("last") + ".ico");
+            if (previousicon != null)
+                previousicon.Dispose();
         }
 
 
