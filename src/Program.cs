@@ -166,12 +166,6 @@ namespace ICM
         /// </summary>
         private static void theTimer_Elapsed(object theSender, ElapsedEventArgs e)
         {
-            string testing_ping = "POLLING:\n";
-            testing_ping += "Interval: " + theTimer.Interval + "\n";
-            testing_ping += "Server: " + get_value("server") + "\n";
-            testing_ping += "Port: " + get_value("port") + "\n";
-            testing_ping += "Last Status: " + get_value("last") + "\n";
-
             poll();
         }
 
