@@ -175,10 +175,10 @@ namespace ICM
         /// </summary>
         public static void set_value(string key, string value)
         {
-            RegistryKey test = Registry.LocalMachine;
-            test = test.OpenSubKey("SOFTWARE\\ICM", true);
-            test.SetValue(key, value, RegistryValueKind.String);
-            test.Close();
+            RegistryKey icmkey = Registry.LocalMachine;
+            icmkey = icmkey.OpenSubKey("SOFTWARE\\ICM", true);
+            icmkey.SetValue(key, value, RegistryValueKind.String);
+            icmkey.Close();
         }
 
         /// <summary>
