@@ -139,7 +139,7 @@ namespace ICM
                     {
                         // An UP line that starts the file has no DOWN before it to measure from,
                         // so it shows without a Time Down.
-                        if (current[2].ToString().ToLower() == "up" && x > 0)
+                        if (current[2].ToLower() == "up" && x > 0)
                         {
                             // Filetime ticks are 100 ns, so dividing by 10,000,000 gives whole
                             // seconds; e.g. a gap of 120,000,000 ticks is 12 s and is hidden under
@@ -159,7 +159,7 @@ namespace ICM
                         }
                         filecontents.AppendText(current[1] + "\t\tConnection " + current[2] + "\n");
 
-                        if (current[2].ToString().ToLower() == "up" && x > 0)
+                        if (current[2].ToLower() == "up" && x > 0)
                         {
                             filecontents.AppendText( "\tTime Down: " + humanreadable(long.Parse(current[3]) - long.Parse(previous[3])) + "\n\n" );
                         }
