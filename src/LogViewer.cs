@@ -174,12 +174,12 @@ namespace ICM
         }
 
         /// <summary>
-        /// Takes filetime ticks (100 ns each), not nanoseconds; e.g. 37,230,000,000 ticks is 3723
-        /// s, shown as "1 hours, 2 minutes, 3 seconds".
+        /// Takes filetime ticks (100 ns each); e.g. 37,230,000,000 ticks is 3723 s, shown as
+        /// "1 hours, 2 minutes, 3 seconds".
         /// </summary>
-        private string humanreadable(long nanoseconds)
+        private string humanreadable(long ticks)
         {
-            double duration = Math.Floor(nanoseconds / 10000000.0);
+            double duration = Math.Floor(ticks / 10000000.0);
 
 
             double hours = Math.Floor(duration / 3600);
