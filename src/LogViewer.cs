@@ -144,7 +144,7 @@ namespace ICM
                             // Filetime ticks are 100 ns, so dividing by 10,000,000 gives whole
                             // seconds; e.g. a gap of 120,000,000 ticks is 12 s and is hidden under
                             // the default of 15.
-                            long diff = (long.Parse(current[3]) - long.Parse(previous[3])) / 10000000L; // convert to seconds
+                            long diff = (long.Parse(current[3]) - long.Parse(previous[3])) / TimeSpan.TicksPerSecond; // convert to seconds
 
                             // A short outage hides both its DOWN line (below) and this UP line.
                             if (diff < graceperiod)
@@ -154,7 +154,7 @@ namespace ICM
                         {
                             // At a DOWN line the UP line after it tells whether the outage is short.
                             string[] next = lines[x + 1].Split(',');
-                            if (next.Length > 3 && next[2].ToLower() == "up" && (long.Parse(next[3]) - long.Parse(current[3])) / 10000000L < graceperiod)
+                            if (next.Length > 3 && next[2].ToLower() == "up" && (long.Parse(next[3]) - long.Parse(current[3])) / TimeSpan.TicksPerSecond < graceperiod)
                                 continue;
                         }
                         filecontents.AppendText(current[1] + "\t\tConnection " + current[2] + "\n");
@@ -179,7 +179,7 @@ namespace ICM
         /// </summary>
         private string humanreadable(long ticks)
         {
-            double duration = Math.Floor(ticks / 10000000.0);
+            double duration = Math.Floor(ticks / (double)TimeSpan.TicksPerSecond);
 
 
             double hours = Math.Floor(duration / 3600);
